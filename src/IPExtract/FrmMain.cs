@@ -231,15 +231,13 @@ namespace IPExtract
         private void txtLog_TextChanged(object sender, EventArgs e)
         {
             // Only the last MAXLINES lines of the log are kept. For example, with 503 lines,
-            // firstIndex is 3 and lines 3 to 502 move to the front. Setting Lines raises
-            // TextChanged again, but the count is then 500, so the trim does not repeat.
+            // firstIndex is 3 and the text before line 3 is cut, so the last line keeps its
+            // line break. Setting Text raises TextChanged again, but the count is then 500, so
+            // the trim does not repeat.
             if (txtLog.Lines.Length > MAXLINES)
             {
                 int firstIndex = txtLog.Lines.Length - MAXLINES;
-                string[] oldLines = txtLog.Lines;
-                Array.Copy(oldLines, firstIndex, oldLines, 0, MAXLINES);
-                Array.Resize<string>(ref oldLines, MAXLINES);
-                txtLog.Lines = oldLines;
+                txtLog.Text = txtLog.Text.Substring(txtLog.GetFirstCharIndexFromLine(firstIndex));
             }
 
             txtLog.ScrollToCaret();
