@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Threading;
@@ -23,9 +24,6 @@ namespace IPExtract
         public FrmIpExport(ListViewEx.ListViewEx lvwViewEx)
         {
             InitializeComponent();
-            // Work runs on a background thread and sets the progress bar, the label and the button
-            // directly. Turning off the cross-thread check lets those calls run without throwing.
-            Control.CheckForIllegalCrossThreadCalls = false;
             this.lvwViewEx = lvwViewEx;
             frmIpExport = this;
         }
@@ -66,12 +64,15 @@ namespace IPExtract
             StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
     
 
-            foreach (ListViewItem lvi in lvwViewEx.Items)
+            // Work runs on a background thread, so the list, the progress bar, the label and the
+            // button are reached through Invoke, on the thread that owns them.
+            ListViewItem[] items = (ListViewItem[])this.Invoke(new Func<ListViewItem[]>(() => lvwViewEx.Items.Cast<ListViewItem>().ToArray()));
+            foreach (ListViewItem lvi in items)
             {
                 // SubItems[1] is the IP and SubItems[2] is the port, in the column order that
                 // FrmMain.IpAddfunction builds.
                 sw.WriteLine(lvi.SubItems[1].Text+":"+ lvi.SubItems[2].Text);
-                progressBar1.Value += 1;
+                this.Invoke(new MethodInvoker(() => progressBar1.Value += 1));
             }
            
             // The flush has to run before the writer and the stream are closed. Otherwise buffered
@@ -81,8 +82,11 @@ namespace IPExtract
             sw.Close();
             fs.Close();
 
-            lbResult.Text = "导出完成！文件保存在：本软件根目录下的IP文件夹内";
-            btnClose.Visible = true;
+            this.Invoke(new MethodInvoker(() =>
+            {
+                lbResult.Text = "导出完成！文件保存在：本软件根目录下的IP文件夹内";
+                btnClose.Visible = true;
+            }));
         }
 
         private void btnClose_Click(object sender, EventArgs e)

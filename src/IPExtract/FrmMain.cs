@@ -233,11 +233,13 @@ namespace IPExtract
             // Only the last MAXLINES lines of the log are kept. For example, with 503 lines,
             // firstIndex is 3 and the text before line 3 is cut, so the last line keeps its
             // line break. Setting Text raises TextChanged again, but the count is then 500, so
-            // the trim does not repeat.
+            // the trim does not repeat. It also moves the caret to the start, so the caret is put
+            // back at the end for ScrollToCaret to keep the newest line in view.
             if (txtLog.Lines.Length > MAXLINES)
             {
                 int firstIndex = txtLog.Lines.Length - MAXLINES;
                 txtLog.Text = txtLog.Text.Substring(txtLog.GetFirstCharIndexFromLine(firstIndex));
+                txtLog.SelectionStart = txtLog.TextLength;
             }
 
             txtLog.ScrollToCaret();

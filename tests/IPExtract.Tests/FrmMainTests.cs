@@ -90,8 +90,12 @@ namespace IPExtract.Tests
                     }
                 };
                 closeWhenDone.Start();
+                // With the cross-thread check on, the export's worker must reach the dialog's
+                // controls through their own thread, and must leave the check on.
+                Control.CheckForIllegalCrossThreadCalls = true;
                 Ui.Find<Button>(form, "btnExport").PerformClick();
                 closeWhenDone.Stop();
+                Assert.True(Control.CheckForIllegalCrossThreadCalls);
                 Assert.Equal(2, barValue);
                 Assert.Equal(2, barMaximum);
                 string file = Directory.GetFiles("ip", "ip*.txt").Single();
