@@ -132,9 +132,9 @@ namespace IPExtract
                 ip.Ip = list1[i].InnerText;
                 ip.Port = list2[i].InnerText;
                 ip.Address = list3[i].InnerText;
-                ip.AnonymousType1 = list4[i].InnerText;
-                ip.Type1 = list5[i].InnerText;
-                ip.Validate1 = list6[i].InnerText;
+                ip.Anonymity = list4[i].InnerText;
+                ip.Type = list5[i].InnerText;
+                ip.ValidateTime = list6[i].InnerText;
                 // Invoke runs IpAddfunction on the UI thread. Because of that, ALLDATANUM is only
                 // changed on one thread, even though several fetch threads run at once.
                 this.Invoke(_ipadd, ip);
@@ -175,9 +175,9 @@ namespace IPExtract
                 ip.Ip = list1[i].InnerText;
                 ip.Port = list2[i].InnerText;
                 ip.Address = list3[i].InnerText.Trim();
-                ip.AnonymousType1 = list4[i].InnerText;
-                ip.Type1 = list5[i].InnerText;
-                ip.Validate1 = list6[i].InnerText;
+                ip.Anonymity = list4[i].InnerText;
+                ip.Type = list5[i].InnerText;
+                ip.ValidateTime = list6[i].InnerText;
                 this.Invoke(_ipadd, ip);
                 this.Invoke(_logadd, "成功提取IP：" + list1[i].InnerText + ":" + list2[i].InnerText);
             }
@@ -203,9 +203,9 @@ namespace IPExtract
             lvi.SubItems.Add(ip.Ip);//IP
             lvi.SubItems.Add(ip.Port);//端口
             lvi.SubItems.Add(ip.Address);//位置
-            lvi.SubItems.Add(ip.AnonymousType1);//是否匿名
-            lvi.SubItems.Add(ip.Type1);//类型
-            lvi.SubItems.Add(ip.Validate1);//验证时间
+            lvi.SubItems.Add(ip.Anonymity);//是否匿名
+            lvi.SubItems.Add(ip.Type);//类型
+            lvi.SubItems.Add(ip.ValidateTime);//验证时间
             lvwIpExtract.Items.Add(lvi);
             lbIpCount.Text = "共计：" + ALLDATANUM + "个";
             // This sends one line-down scroll per added row, so the newest entry stays in view.
