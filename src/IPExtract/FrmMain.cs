@@ -114,31 +114,31 @@ namespace IPExtract
             hcc.LoadHtml(hr.Html);
             // This site's column order differs from the xici page: location is td[6], anonymity is
             // td[3] and type is td[4].
-            HtmlNodeCollection list1 = hcc.DocumentNode.SelectNodes("//tbody/tr/td[1]");
-            HtmlNodeCollection list2 = hcc.DocumentNode.SelectNodes("//tbody/tr/td[2]");
-            HtmlNodeCollection list3 = hcc.DocumentNode.SelectNodes("//tbody/tr/td[6]");
-            HtmlNodeCollection list4 = hcc.DocumentNode.SelectNodes("//tbody/tr/td[3]");
-            HtmlNodeCollection list5 = hcc.DocumentNode.SelectNodes("//tbody/tr/td[4]");
-            HtmlNodeCollection list6 = hcc.DocumentNode.SelectNodes("//tbody/tr/td[8]");
+            HtmlNodeCollection ips = hcc.DocumentNode.SelectNodes("//tbody/tr/td[1]");
+            HtmlNodeCollection ports = hcc.DocumentNode.SelectNodes("//tbody/tr/td[2]");
+            HtmlNodeCollection addresses = hcc.DocumentNode.SelectNodes("//tbody/tr/td[6]");
+            HtmlNodeCollection anonymities = hcc.DocumentNode.SelectNodes("//tbody/tr/td[3]");
+            HtmlNodeCollection types = hcc.DocumentNode.SelectNodes("//tbody/tr/td[4]");
+            HtmlNodeCollection validateTimes = hcc.DocumentNode.SelectNodes("//tbody/tr/td[8]");
             // If the page has no matching rows, the method returns without logging. The loop also
-            // assumes every column list has the same count as list1.
-            if (list1 == null)
+            // assumes every column list has the same count as ips.
+            if (ips == null)
             {
                 return;
             }
-            for (int i = 0; i < list1.Count(); i++)
+            for (int i = 0; i < ips.Count(); i++)
             {
                 var ip = new IpModel();
-                ip.Ip = list1[i].InnerText;
-                ip.Port = list2[i].InnerText;
-                ip.Address = list3[i].InnerText;
-                ip.Anonymity = list4[i].InnerText;
-                ip.Type = list5[i].InnerText;
-                ip.ValidateTime = list6[i].InnerText;
+                ip.Ip = ips[i].InnerText;
+                ip.Port = ports[i].InnerText;
+                ip.Address = addresses[i].InnerText;
+                ip.Anonymity = anonymities[i].InnerText;
+                ip.Type = types[i].InnerText;
+                ip.ValidateTime = validateTimes[i].InnerText;
                 // Invoke runs IpAddfunction on the UI thread. Because of that, ALLDATANUM is only
                 // changed on one thread, even though several fetch threads run at once.
                 this.Invoke(_ipadd, ip);
-                this.Invoke(_logadd, "成功提取IP：" + list1[i].InnerText + ":" + list2[i].InnerText);
+                this.Invoke(_logadd, "成功提取IP：" + ips[i].InnerText + ":" + ports[i].InnerText);
             }
 
         }
@@ -159,27 +159,27 @@ namespace IPExtract
             hcc.LoadHtml(hr.Html);
             // Only data rows whose class is empty or "odd" are selected. Cells are picked by
             // position, so a change in the page's column layout shifts every field.
-            HtmlNodeCollection list1 = hcc.DocumentNode.SelectNodes("//tr[@class='' or @class='odd']/td[3]");
-            HtmlNodeCollection list2 = hcc.DocumentNode.SelectNodes("//tr[@class='' or @class='odd']/td[4]");
-            HtmlNodeCollection list3 = hcc.DocumentNode.SelectNodes("//tr[@class='' or @class='odd']/td[5]");
-            HtmlNodeCollection list4 = hcc.DocumentNode.SelectNodes("//tr[@class='' or @class='odd']/td[6]");
-            HtmlNodeCollection list5 = hcc.DocumentNode.SelectNodes("//tr[@class='' or @class='odd']/td[7]");
-            HtmlNodeCollection list6 = hcc.DocumentNode.SelectNodes("//tr[@class='' or @class='odd']/td[10]");
-            if (list1 == null)
+            HtmlNodeCollection ips = hcc.DocumentNode.SelectNodes("//tr[@class='' or @class='odd']/td[3]");
+            HtmlNodeCollection ports = hcc.DocumentNode.SelectNodes("//tr[@class='' or @class='odd']/td[4]");
+            HtmlNodeCollection addresses = hcc.DocumentNode.SelectNodes("//tr[@class='' or @class='odd']/td[5]");
+            HtmlNodeCollection anonymities = hcc.DocumentNode.SelectNodes("//tr[@class='' or @class='odd']/td[6]");
+            HtmlNodeCollection types = hcc.DocumentNode.SelectNodes("//tr[@class='' or @class='odd']/td[7]");
+            HtmlNodeCollection validateTimes = hcc.DocumentNode.SelectNodes("//tr[@class='' or @class='odd']/td[10]");
+            if (ips == null)
             {
                 return;
             }
-            for (int i = 0; i < list1.Count(); i++)
+            for (int i = 0; i < ips.Count(); i++)
             {
                 var ip = new IpModel();
-                ip.Ip = list1[i].InnerText;
-                ip.Port = list2[i].InnerText;
-                ip.Address = list3[i].InnerText.Trim();
-                ip.Anonymity = list4[i].InnerText;
-                ip.Type = list5[i].InnerText;
-                ip.ValidateTime = list6[i].InnerText;
+                ip.Ip = ips[i].InnerText;
+                ip.Port = ports[i].InnerText;
+                ip.Address = addresses[i].InnerText.Trim();
+                ip.Anonymity = anonymities[i].InnerText;
+                ip.Type = types[i].InnerText;
+                ip.ValidateTime = validateTimes[i].InnerText;
                 this.Invoke(_ipadd, ip);
-                this.Invoke(_logadd, "成功提取IP：" + list1[i].InnerText + ":" + list2[i].InnerText);
+                this.Invoke(_logadd, "成功提取IP：" + ips[i].InnerText + ":" + ports[i].InnerText);
             }
 
         }
