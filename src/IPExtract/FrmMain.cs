@@ -99,13 +99,12 @@ namespace IPExtract
 
         void GetIpsForKuaidaili(object inter)
         {
-            string inter2 = inter.ToString();
             LogAdd _logadd = new LogAdd(TxtLogAdd);
             IpAdd _ipadd = new IpAdd(IpAddfunction);
             HttpHelpers hp = new HttpHelpers();
             HttpResults hr = new HttpResults();
             HttpItems hi = new HttpItems();
-            hi.URL = inter2;
+            hi.URL = inter.ToString();
             hi.Method = "GET";
             hi.Accept = "*/*";
             hi.ContentType = "application/x-www-form-urlencoded; charset=UTF-8";
@@ -145,13 +144,12 @@ namespace IPExtract
 
         void GetIpsForXici(object inter)
         {
-            string inter2 = inter.ToString();
             LogAdd _logadd = new LogAdd(TxtLogAdd);
             IpAdd _ipadd = new IpAdd(IpAddfunction);
             HttpHelpers hp = new HttpHelpers();
             HttpResults hr = new HttpResults();
             HttpItems hi = new HttpItems();
-            hi.URL = inter2;
+            hi.URL = inter.ToString();
             hi.Referer = "http://www.xici.net.co/";
             hi.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/31.0.1650.63 Safari/537.36";
             hr = hp.GetHtml(hi);
